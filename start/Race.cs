@@ -171,6 +171,7 @@ public static class Race
         car.AddComponent<RPS_Position>();
         car.AddComponent<RPS_Lap>();
         car.AddComponent<Collider>();
+        // Side by side: each car stands one slot further out than the one before.
         car.transform.position = cubes[0].position + new Vector3(0, 0, 2 * nextCubes.Count);
         nextCubes[car.transform] = 1;
         return car;

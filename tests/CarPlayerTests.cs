@@ -205,11 +205,7 @@ public class CarPlayerTests
         Drive(5.1f);
         Assert.Equal(0, player.turboCount);
         Assert.False(manager.isTurboAllowed);
-    }
 
-    [Fact]
-    public void OnTriggerEnter_RemoteCopyPicksUpNoTurbo()
-    {
         CarPlayer remote = NewRace(isLocalPlayer: false);
         Engine.Frame();
         remote.gameObject.SendMessage("OnTriggerEnter", GameObject.Find("Turbo").GetComponent<Collider>());
