@@ -323,9 +323,10 @@ public class CarPlayer : NetworkBehaviour
                     Invoke("LoadResultsSceneForLocal", 1.0f);
 
                     // Only the last-placed finisher (position count-1) also moves everyone to the
-                    // results scene.
+                    // results scene, in place of the end already set for 15 s after the first finish.
                     if (posScript.currentRacePosition == carClones.Length - 1)
                     {
+                        CancelInvoke("EndGameAndShowResults");
                         Invoke("EndGameAndShowResults", 1.0f);
                     }
                     // Lowers the award for the next payout read from this script by 150. For
@@ -338,6 +339,7 @@ public class CarPlayer : NetworkBehaviour
                 else if (rps_lap2.hasFinished)
                 {
                     Invoke("EndGameAndShowResults", 1.0f);
+                    rps_lap2.hasFinished = false;
                 }
             }
         }
@@ -412,7 +414,7 @@ public class CarPlayer : NetworkBehaviour
         {
             // Cube 19 is treated as the lap seam, where the list restarts. Reaching it never
             // raises the warning.
-            if (indexOfCurrentCLosestCube != 19)
+            if (indexOfCurrentCLosestCube != 19 && wrongWayImage != null)
             {
                 wrongWayImage.enabled = true;
             }
@@ -477,8 +479,8 @@ public class CarPlayer : NetworkBehaviour
 
     void FixedUpdate()
     {
-        // To limit speed to the top speed
-        if (rigidBody.velocity.magnitude * 2.23693629f > topSpeed)
+        // To limit speed to the top speed. A remote copy's Start set neither, and its own machine limits it.
+        if (isLocalPlayer && rigidBody.velocity.magnitude * 2.23693629f > topSpeed)
         {
             // The speed is read in mph: 2.23693629 converts metres per second to mph. The
             // direction is kept and the length is clamped, so with topSpeed 200 the velocity is
@@ -549,6 +551,11 @@ public class CarPlayer : NetworkBehaviour
         // Activates the Car the user has chosen in the carselction page
         ActivateSelectedCar();
         UpdateCarSpeedUI();
+        // A remote copy's Start set no HUD, and its payout is made on its own machine.
+        if (!isLocalPlayer)
+        {
+            return;
+        }
         UpdateTimerUI();
         DoTheCarPositionAndMoneyThings();
         // Deferred one frame so the payout reads positions after this frame's updates have run.
@@ -601,13 +608,13 @@ public class CarPlayer : NetworkBehaviour
                 {
 
 
-                    // An unfinished car shows $0. A single connection uses the solo amounts
-                    // 200/100/50/20, and more connections use 550/400/250/100.
+                    // An unfinished car shows $0. As in AddMullation, up to 2 players use the solo
+                    // amounts 200/100/50/20, and more players use 550/400/250/100.
                     if (!posScript2.hasFinished)
                     {
                         pos1Money = 0;
                     }
-                    else if (connectedPlayerCount == 1)
+                    else if (PlayerPrefs.GetInt("PlayersCount") <= 2)
                     {
                         pos1Money = 200;
                     }
@@ -620,7 +627,7 @@ public class CarPlayer : NetworkBehaviour
 
 
 
-                    textForPos[0].text = (1) + ". " + carClones[carCount].name + "\t\t\tt\t" +
+                    textForPos[0].text = (1) + ". " + carClones[carCount].name + "\t\t\t\t" +
                                                  "Position " + (1) + "  $" + pos1Money;
 
                     // Keys Pos0..Pos3 carry the results rows to the next scene.
@@ -639,7 +646,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos2Money = 0;
                     }
-                    else if (connectedPlayerCount == 1)
+                    else if (PlayerPrefs.GetInt("PlayersCount") <= 2)
                     {
                         pos2Money = 100;
                     }
@@ -647,7 +654,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos2Money = 400;
                     }
-                    textForPos[1].text = (2) + ". " + carClones[carCount].name + "\t\t\tt\t" +
+                    textForPos[1].text = (2) + ". " + carClones[carCount].name + "\t\t\t\t" +
                                                  "Position " + (2) + "  $" + pos2Money;
 
                     PlayerPrefs.SetString("Pos" + (1), textForPos[1].text);
@@ -664,7 +671,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos3Money = 0;
                     }
-                    else if (connectedPlayerCount == 1)
+                    else if (PlayerPrefs.GetInt("PlayersCount") <= 2)
                     {
                         pos3Money = 50;
                     }
@@ -672,7 +679,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos3Money = 250;
                     }
-                    textForPos[2].text = (3) + ". " + carClones[carCount].name + "\t\t\tt\t" +
+                    textForPos[2].text = (3) + ". " + carClones[carCount].name + "\t\t\t\t" +
                                                      "Position " + (3) + "  $" + pos3Money;
 
                     PlayerPrefs.SetString("Pos" + (2), textForPos[2].text);
@@ -689,7 +696,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos4Money = 0;
                     }
-                    else if (connectedPlayerCount == 1)
+                    else if (PlayerPrefs.GetInt("PlayersCount") <= 2)
                     {
                         pos4Money = 20;
                     }
@@ -697,7 +704,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos4Money = 100;
                     }
-                    textForPos[3].text = (4) + ". " + carClones[carCount].name + "\t\t\tt\t" +
+                    textForPos[3].text = (4) + ". " + carClones[carCount].name + "\t\t\t\t" +
                                                      "Position " + (4) + "  $" + pos4Money;
 
                     PlayerPrefs.SetString("Pos" + (3), textForPos[3].text);
@@ -717,8 +724,12 @@ public class CarPlayer : NetworkBehaviour
 
 
 
-                    // The 15 s delay matches the "Race ends in 15 seconds" text.
-                    Invoke("EndGameAndShowResults", 15.0f);
+                    // The 15 s delay matches the "Race ends in 15 seconds" text. It is set once a race.
+                    if (!isToShowResults)
+                    {
+                        isToShowResults = true;
+                        Invoke("EndGameAndShowResults", 15.0f);
+                    }
                 }
 
             }

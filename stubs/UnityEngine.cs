@@ -186,6 +186,11 @@ namespace UnityEngine
             InvokeRepeating(methodName, time, 0);
         }
 
+        public void CancelInvoke(string methodName)
+        {
+            Engine.invocations.RemoveAll(i => i.target == this && i.methodName == methodName);
+        }
+
         public void InvokeRepeating(string methodName, float time, float repeatRate)
         {
             Engine.invocations.Add(new Engine.Invocation { target = this, methodName = methodName, due = Time.time + time, rate = repeatRate });

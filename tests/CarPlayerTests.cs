@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -47,6 +48,12 @@ public class CarPlayerTests
         }
     }
 
+    // Calls one of the script's engine messages as the engine does, but lets an exception fail the test.
+    static void Message(CarPlayer player, string method)
+    {
+        typeof(CarPlayer).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(player, null);
+    }
+
     static Text Ui(string name)
     {
         return GameObject.Find("Canvas/" + name).GetComponent<Text>();
@@ -58,7 +65,7 @@ public class CarPlayerTests
         NewRace();
         Race.Run(300);
         Assert.Equal("ResultsScene", NetworkManager.networkSceneName);
-        Assert.Equal("1. Ann\t\t\tt\tPosition 1  $200", PlayerPrefs.GetString("Pos0"));
+        Assert.Equal("1. Ann\t\t\t\tPosition 1  $200", PlayerPrefs.GetString("Pos0"));
         Assert.Equal(200, PlayerPrefs.GetInt("CashMoney"));
     }
 
@@ -101,6 +108,13 @@ public class CarPlayerTests
         Assert.Equal(Color.yellow, nameTag.color);
         Assert.Equal("Ann", player.gameObject.name);
         Assert.Equal("70", Ui("CashText").text);
+
+        // A remote copy has no HUD of its own, even off course, but still labels its car.
+        CarPlayer remote = Race.SpawnPlayer("Bob", 0, false);
+        remote.transform.position = Race.cubes[3].position;
+        Engine.Frame();
+        Message(remote, "Update");
+        Assert.Equal("Bob", remote.GetComponentsInChildren<TextMesh>()[0].text);
     }
 
     [Fact]
@@ -174,6 +188,13 @@ public class CarPlayerTests
         player.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 100);
         Engine.Frame();
         Assert.InRange(player.GetComponent<CarController>().CurrentSpeed, 140f, 140.1f);
+
+        // A remote copy's speed comes from its own machine.
+        CarPlayer remote = Race.SpawnPlayer("Bob", 0, false);
+        Engine.Frame();
+        remote.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 100);
+        Message(remote, "FixedUpdate");
+        Assert.Equal(100, remote.GetComponent<Rigidbody>().velocity.z);
     }
 
     [Fact]
@@ -232,13 +253,13 @@ public class CarPlayerTests
         for (int place = 0; place < cars.Length; place++)
         {
             string name = cars.Single(car => car.currentRacePosition == place).name;
-            Assert.Equal((place + 1) + ". " + name + "\t\t\tt\tPosition " + (place + 1) + "  $0", PlayerPrefs.GetString("Pos" + place));
+            Assert.Equal((place + 1) + ". " + name + "\t\t\t\tPosition " + (place + 1) + "  $0", PlayerPrefs.GetString("Pos" + place));
         }
 
         DriveUntil(() => player.GetComponent<RPS_Position>().hasFinished);
         float finish = Time.time;
         Race.Step();
-        Assert.Equal("1. Ann\t\t\tt\tPosition 1  $200", PlayerPrefs.GetString("Pos0"));
+        Assert.Equal("1. Ann\t\t\t\tPosition 1  $200", PlayerPrefs.GetString("Pos0"));
         Assert.StartsWith("You clinched 1st place.", Ui("RaceEndsText").text);
         DriveUntil(() => NetworkManager.networkSceneName != "");
         Assert.Equal("ResultsScene", NetworkManager.networkSceneName);
@@ -246,19 +267,22 @@ public class CarPlayerTests
     }
 
     [Fact]
-    public void Standings_AndPayoutWithTwoConnectionsUseTheRacePositionPrize()
+    public void Standings_AndPayoutWithTwoConnectionsShowThePrizeThatIsPaid()
     {
-        CarPlayer player = NewRace(playersCount: 3);
-        Race.SpawnPlayer("Bob", 0, false);
-        GameObject button3 = GameObject.Find("Canvas/RaceResultsPanel/ButtonForPos3");
-        GameObject button4 = GameObject.Find("Canvas/RaceResultsPanel/ButtonForPos4");
-        DriveUntil(() => player.GetComponent<RPS_Position>().hasFinished);
-        Drive(0.5f);
-        Assert.False(button3.activeSelf);
-        Assert.False(button4.activeSelf);
-        Assert.Equal("1. Ann\t\t\tt\tPosition 1  $550", PlayerPrefs.GetString("Pos0"));
-        Assert.StartsWith("Someone clinched 1st place.", Ui("RaceEndsText").text);
-        Assert.Equal(550, PlayerPrefs.GetInt("CashMoney"));
+        // Over 2 players the prize is the race position's; a two-player race pays the solo prize.
+        foreach (var (playersCount, prize, winner) in new[] { (3, 550, "Someone"), (2, 200, "You") })
+        {
+            CarPlayer player = NewRace(playersCount: playersCount);
+            Race.SpawnPlayer("Bob", 0, false);
+            GameObject button3 = GameObject.Find("Canvas/RaceResultsPanel/ButtonForPos3");
+            GameObject button4 = GameObject.Find("Canvas/RaceResultsPanel/ButtonForPos4");
+            DriveUntil(() => player.GetComponent<RPS_Position>().hasFinished);
+            Drive(0.5f);
+            Assert.Equal(playersCount == 2, button3.activeSelf && button4.activeSelf);
+            Assert.Equal("1. Ann\t\t\t\tPosition 1  $" + prize, PlayerPrefs.GetString("Pos0"));
+            Assert.StartsWith(winner + " clinched 1st place.", Ui("RaceEndsText").text);
+            Assert.Equal(prize, PlayerPrefs.GetInt("CashMoney"));
+        }
     }
 
     [Fact]
@@ -318,6 +342,29 @@ public class CarPlayerTests
         PlayerPrefs.SetInt("CurrentCarIndex", 1);
         player.EndGameAndShowResults();
         Assert.Equal(1, PlayerPrefs.GetInt("CurrentCarIndex"));
+    }
+
+    [Fact]
+    public void EndGameAndShowResults_RunsOnceWhenTheLastOrALoneCarFinishes()
+    {
+        // Over 2 players the AI cars stay hidden and the player races alone.
+        foreach (int playersCount in new[] { 0, 3 })
+        {
+            NewRace(playersCount: playersCount);
+            PlayerPrefs.SetString("Rented1", "Yes");
+            PlayerPrefs.SetInt("CarFreeRides1", 3);
+            Drive(0.2f);
+            // Every car is on its last checkpoint, the finish line: the AI cars finish just before the player.
+            foreach (RPS_Lap lap in Object.FindObjectsOfType<RPS_Lap>())
+            {
+                lap.checkpointsPassed = Race.Laps * Race.cubes.Length - 1;
+            }
+            Drive(17);
+            Assert.Equal("ResultsScene", NetworkManager.networkSceneName);
+            // The end spends the rental; a second end would take the free rides as well.
+            Assert.Equal("", PlayerPrefs.GetString("Rented1"));
+            Assert.Equal(3, PlayerPrefs.GetInt("CarFreeRides1"));
+        }
     }
 
     [Fact]
