@@ -278,7 +278,9 @@ public class CarPlayerTests
             GameObject button4 = GameObject.Find("Canvas/RaceResultsPanel/ButtonForPos4");
             DriveUntil(() => player.GetComponent<RPS_Position>().hasFinished);
             Drive(0.5f);
-            Assert.Equal(playersCount == 2, button3.activeSelf && button4.activeSelf);
+            // The AI cars race only up to 2 players, and then fill the third and fourth rows.
+            Assert.Equal(playersCount == 2, button3.activeSelf);
+            Assert.Equal(playersCount == 2, button4.activeSelf);
             Assert.Equal("1. Ann\t\t\t\tPosition 1  $" + prize, PlayerPrefs.GetString("Pos0"));
             Assert.StartsWith(winner + " clinched 1st place.", Ui("RaceEndsText").text);
             Assert.Equal(prize, PlayerPrefs.GetInt("CashMoney"));
