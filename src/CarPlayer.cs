@@ -479,7 +479,7 @@ public class CarPlayer : NetworkBehaviour
 
     void FixedUpdate()
     {
-        // To limit speed to the top speed. A remote copy's Start set neither, and its own machine limits it.
+        // To limit speed to the top speed. A remote copy's Start set neither rigidBody nor topSpeed; its own machine limits it.
         if (isLocalPlayer && rigidBody.velocity.magnitude * 2.23693629f > topSpeed)
         {
             // The speed is read in mph: 2.23693629 converts metres per second to mph. The
