@@ -264,11 +264,11 @@ public class CarPlayer : NetworkBehaviour
     private void ActivateSelectedCar()
     {
         selectedCarIndex = pCarIndex;
-        for (int obj = 0; obj < carsChosen.Length; obj++)
+        for (int i = 0; i < carsChosen.Length; i++)
         {
-            if (obj == selectedCarIndex)
+            if (i == selectedCarIndex)
             {
-                carsChosen[obj].SetActive(true);
+                carsChosen[i].SetActive(true);
             }
         }
     }
@@ -441,9 +441,9 @@ public class CarPlayer : NetworkBehaviour
     /// Gets the closest cube on track.
     /// </summary>
     /// <returns>The closest cube on track.</returns>
-    /// <param name="enemies">Cubes on track.</param>
+    /// <param name="cubes">Cubes on track.</param>
 
-    private Transform GetClosestCubeOnTrack(Transform[] enemies)
+    private Transform GetClosestCubeOnTrack(Transform[] cubes)
     {
 
         // Squared distances avoid a square root and keep the same ordering. Ties keep the earlier
@@ -452,7 +452,7 @@ public class CarPlayer : NetworkBehaviour
         float closestDistanceSqr = Mathf.Infinity;
         Vector3 currentPosition = transform.position;
 
-        foreach (Transform potentialTarget in enemies)
+        foreach (Transform potentialTarget in cubes)
         {
             Vector3 directionToTarget = potentialTarget.position - currentPosition;
             float dSqrToTarget = directionToTarget.sqrMagnitude;
@@ -571,14 +571,14 @@ public class CarPlayer : NetworkBehaviour
         carClones = FindObjectsOfType<Car>();
         PlayerPrefs.SetInt("TotalCars", carClones.Length);
         PlayerPrefs.Save();
-        for (int carCount = 0; carCount < carClones.Length; carCount++)
+        for (int i = 0; i < carClones.Length; i++)
         {
             // An empty name or a lone car goes to the "need a competitor" branch.
-            if (carClones[carCount].name != string.Empty && carClones.Length > 1)
+            if (carClones[i].name != string.Empty && carClones.Length > 1)
             {
 
 
-                posScript2 = carClones[carCount].GetComponent<RPS_Position>();
+                posScript2 = carClones[i].GetComponent<RPS_Position>();
 
                 // Shows buttons for available drivers
                 if (carClones.Length == 1)
@@ -627,7 +627,7 @@ public class CarPlayer : NetworkBehaviour
 
 
 
-                    textForPos[0].text = (1) + ". " + carClones[carCount].name + "\t\t\t\t" +
+                    textForPos[0].text = (1) + ". " + carClones[i].name + "\t\t\t\t" +
                                                  "Position " + (1) + "  $" + pos1Money;
 
                     // Keys Pos0..Pos3 carry the results rows to the next scene.
@@ -654,7 +654,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos2Money = 400;
                     }
-                    textForPos[1].text = (2) + ". " + carClones[carCount].name + "\t\t\t\t" +
+                    textForPos[1].text = (2) + ". " + carClones[i].name + "\t\t\t\t" +
                                                  "Position " + (2) + "  $" + pos2Money;
 
                     PlayerPrefs.SetString("Pos" + (1), textForPos[1].text);
@@ -679,7 +679,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos3Money = 250;
                     }
-                    textForPos[2].text = (3) + ". " + carClones[carCount].name + "\t\t\t\t" +
+                    textForPos[2].text = (3) + ". " + carClones[i].name + "\t\t\t\t" +
                                                      "Position " + (3) + "  $" + pos3Money;
 
                     PlayerPrefs.SetString("Pos" + (2), textForPos[2].text);
@@ -704,7 +704,7 @@ public class CarPlayer : NetworkBehaviour
                     {
                         pos4Money = 100;
                     }
-                    textForPos[3].text = (4) + ". " + carClones[carCount].name + "\t\t\t\t" +
+                    textForPos[3].text = (4) + ". " + carClones[i].name + "\t\t\t\t" +
                                                      "Position " + (4) + "  $" + pos4Money;
 
                     PlayerPrefs.SetString("Pos" + (3), textForPos[3].text);
@@ -764,7 +764,7 @@ public class CarPlayer : NetworkBehaviour
             minuteCount = 0;
         }
         // Saves time device time to sortPlayerPanel
-        for (int chanceCount = 0; chanceCount < 1; chanceCount++)
+        for (int i = 0; i < 1; i++)
         {
             PlayerPrefs.SetString("CurrentTimeString", timerText.GetComponent<Text>().text);
         }
