@@ -766,7 +766,7 @@ public class CarPlayer : NetworkBehaviour
         // Saves time device time to sortPlayerPanel
         for (int i = 0; i < 1; i++)
         {
-            PlayerPrefs.SetString("CurrentTimeString", timerText.GetComponent<Text>().text);
+            PlayerPrefs.SetString("CurrentTimeString", timerText.text);
         }
 
 
